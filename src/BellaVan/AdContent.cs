@@ -1,0 +1,61 @@
+using SimpleJSON;
+
+namespace BellaVan
+{
+	public class AdContent
+	{
+		public AdImpressionType type { get; set; }
+		public AdMedia media { get; set; }
+		public int backupAdId { get; set; }
+		public bool skippable { get; set; }
+		public bool backupAdSkippable { get; set; }
+		public int skipTime { get; set; }
+		public int backupAdSkipTime { get; set; }
+		public AdEndCard endCard { get; set; }
+		public AdEndCard backupAdEndCard { get; set; }
+		public string adType { get; set; }
+
+
+		/// <summary>
+		/// Parses the ad description JSON; missing numbers read as 0 and missing flags as false,
+		/// and any unknown "type" value becomes Unsupported.
+		/// </summary>
+		public AdContent (string str)
+		{
+			JSONNode newNone = JSON.Parse (str);
+			switch ((string)newNone ["type"]) {
+			case "direct":
+				this.type = AdImpressionType.Direct;
+				break;
+			case "bellavan":
+				this.type = AdImpressionType.BellavanAdNetwork;
+				break;
+			case "passback":
+				this.type = AdImpressionType.Passback;
+				break;
+			default:
+				this.type = AdImpressionType.Unsupported;
+				break;
+			}
+			this.adType = newNone ["ad_type"];
+			this.media = new AdMedia(newNone["media"]);
+			this.backupAdId = newNone ["backupAdId"].AsInt;
+			this.skippable = newNone ["skippable"].AsBool;
+			this.backupAdSkippable = newNone ["backupAdSkippable"].AsBool;
+			this.skipTime = newNone ["skipTime"].AsInt;
+			this.backupAdSkipTime = newNone ["backupAdSkipTime"].AsInt;
+			// The end cards stay null when their keys are absent, so readers must check before
+			// use.
+			if (newNone ["endCard"] != null) {
+				this.endCard = new AdEndCard (newNone ["endCard"]);
+			} else {
+				this.endCard = null;
+			}
+			if (newNone ["backupAdEndCard"] != null) {
+				this.backupAdEndCard = new AdEndCard (newNone ["backupAdEndCard"]);
+			} else {
+				this.backupAdEndCard = null;
+			}
+		}
+	}
+}
