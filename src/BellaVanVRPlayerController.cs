@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.XR;
-using VRStandardAssets.Utils;
-using VRStandardAssets.Common;
 using UnityEngine.UI;
 using BellaVan;
 using System;
@@ -1176,13 +1174,13 @@ public class BellaVanVRPlayerController : MonoBehaviour
 	private void ReloadMovieTextureIfNeeded()
 	{
 		// Textures are reassigned every frame only after the first frame has arrived and the
-		// player is neither created, ended nor in error; the 2D surfaces take the video texture
+		// player is neither not ready, ended nor in error; the 2D surfaces take the video texture
 		// only for Video2D, so an image keeps its texture.
 		if (!videoFirstFrameReady) return;
 
 		GetWorldRenderer(out leftWorldRenderer, out rightWorldRenderer, out plane2DRenderer, out playerCanvas2DRawImage);
 		if (movieTexturePlayerCtrl.GetCurrentState() != IMovieTextureEngineState.END &&
-			movieTexturePlayerCtrl.GetCurrentState() != IMovieTextureEngineState.CREATED &&
+			movieTexturePlayerCtrl.GetCurrentState() != IMovieTextureEngineState.NOT_READY &&
 			movieTexturePlayerCtrl.GetCurrentState () != IMovieTextureEngineState.ERROR)
 		{
 			leftWorldRenderer.material.mainTexture = movieTexturePlayerCtrl.GetVideoTexture();

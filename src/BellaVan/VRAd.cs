@@ -361,22 +361,13 @@ namespace BellaVan
 		}
 			
 
-		/// <summary>
-		/// Unload already raises OnUnloaded, so this path notifies listeners twice.
-		/// </summary>
 		private void OnBellaVanVRPlayerPlayerUnloaded() {
 			Unload();
-			if (OnUnloaded != null) {
-				OnUnloaded();
-			}
 		}
 
 		private void OnBellaVanVRPlayerError(int errorCode, string errorMessage) {
 			ChangeAdStatus(AdState.Failed);
 			Unload();
-			if (OnUnloaded != null) {
-				OnUnloaded();
-			}
 		}
 
 		public bool IsLoading() {

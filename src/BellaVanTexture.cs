@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class BellaVanTexture : MonoBehaviour
+{
+    public Texture sampleTexture;
+    public bool preview;
+}
