@@ -121,8 +121,11 @@ namespace BellaVan.Tests
 				RunUntil(() => ad.IsFailed(), 8, "Failed");
 				Assert.InRange(Time.time - shown, 5f, 5.5f);
 			} finally {
-				using (File.OpenWrite(cached)) { }
-				File.Delete(cached);
+				try {
+					new FileStream(cached, FileMode.Open, FileAccess.Write, FileShare.ReadWrite).Dispose();
+				} finally {
+					File.Delete(cached);
+				}
 			}
 		}
 

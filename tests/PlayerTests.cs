@@ -93,8 +93,16 @@ namespace BellaVan.Tests
 			Transform volumeUp = Find(p.playbackControls3DController, "BtnVolumeUp");
 			LookAt(p, volumeUp.position);
 			RunUntil(() => p.movieTexturePlayerCtrl.Volume == 5, what: "the volume up gaze");
-			LookAt(p, new Vector3(0, 0, 2));
-			player.Unload();
+			Transform seekBar = Find(p.playbackControls3DController, "BtnProgressBar");
+			LookAt(p, seekBar.position - new Vector3(0.4f, 0, 0));
+			p.movieTexturePlayerCtrl.Pause();
+			Host.RunFor(0.8f);
+			Assert.InRange(p.movieTexturePlayerCtrl.GetSeekPosition(), 1000, 2000);
+			RunUntil(() => Math.Abs(p.movieTexturePlayerCtrl.GetSeekPosition() - 500) < 30, 1, "the 3D seek");
+			bool unloaded = false;
+			player.OnUnloaded += () => unloaded = true;
+			p.btnBack.onClick.Invoke();
+			Assert.True(unloaded);
 			Host.RunFrame();
 
 			player.LoadAndPlay(2, false);
@@ -133,6 +141,28 @@ namespace BellaVan.Tests
 			volumeDown.disabled = true;
 			Host.RunFor(2);
 			Assert.Equal(1, clicks);
+		}
+
+		[Fact]
+		public void LookingUpShowsTheBackButtonWhoseGazeUnloadsAndTheReticleFades()
+		{
+			var player = new VRPlayer();
+			bool unloaded = false;
+			player.OnUnloaded += () => unloaded = true;
+			player.LoadAndPlay(1, true);
+			RunUntil(() => Player() != null && Player().playbackControls3DController.VideoIsReady, what: "the video");
+			BellaVanVRPlayerController p = Player();
+			var reticle = p.bellavanVRCamRetical.GetComponent<SpriteRenderer>();
+			GameObject back = Find(p.playbackControls3DController, "BtnBack3D").gameObject;
+			Host.RunFor(0.3f);
+			Assert.False(back.activeSelf);
+			Assert.Equal(0f, reticle.color.a);
+			LookAt(p, new Vector3(0, 1.2f, 2));
+			Host.RunFor(0.6f);
+			Assert.True(back.activeSelf);
+			Assert.Equal(1f, back.GetComponent<SpriteRenderer>().color.a);
+			Assert.Equal(1f, reticle.color.a);
+			RunUntil(() => unloaded, 2, "the back gaze");
 		}
 
 		[Fact]
