@@ -75,7 +75,7 @@ namespace UnityEngine
 			mouseWasHeld = mouseHeld;
 
 			if (XR.XRSettings.loadedDeviceName != "") {
-				foreach (Camera camera in Camera.allCameras.Where(c => c.tag == "MainCamera"))
+				foreach (Camera camera in Camera.allCameras.Where(c => c.gameObject.tag == "MainCamera"))
 					camera.transform.localRotation = XR.InputTracking.GetLocalRotation(XR.XRNode.CenterEye);
 			}
 			foreach (MonoBehaviour behaviour in Behaviours().Where(b => !b.started).ToList()) {

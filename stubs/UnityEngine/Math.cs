@@ -11,8 +11,6 @@ namespace UnityEngine
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
 		public static Vector2 Scale(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
 		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
-		public override string ToString() { return "(" + x + ", " + y + ")"; }
 	}
 
 	public struct Vector3
@@ -106,7 +104,6 @@ namespace UnityEngine
 		public float r, g, b, a;
 		public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
 		public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f); } }
-		public override string ToString() { return "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")"; }
 	}
 
 	public struct Color32

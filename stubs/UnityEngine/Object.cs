@@ -33,9 +33,7 @@ namespace UnityEngine
 
 		public static Object Instantiate(Object original)
 		{
-			GameObject source = original as GameObject ?? (original as Component).gameObject;
-			GameObject copy = Prefab.Clone(source);
-			return original is Component c ? copy.GetComponent(c.GetType()) : copy;
+			return Prefab.Clone((GameObject)original);
 		}
 
 		public static Object[] FindObjectsOfType(Type type)
@@ -92,7 +90,6 @@ namespace UnityEngine
 		public Component GetComponent(Type type) { return components.FirstOrDefault(type.IsInstanceOfType); }
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public Component GetComponent(string type) { return components.FirstOrDefault(c => c.GetType().Name == type); }
-		public Component[] GetComponents(Type type) { return components.Where(type.IsInstanceOfType).ToArray(); }
 		public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
 	}
 
@@ -101,11 +98,8 @@ namespace UnityEngine
 		public GameObject gameObject { get; internal set; }
 		public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
 		public Transform transform { get { return gameObject.transform; } }
-		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-		public Component GetComponent(string type) { return gameObject.GetComponent(type); }
-		public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
 	}
 
 	public class Behaviour : Component

@@ -31,7 +31,7 @@ namespace UnityEngine
 		}
 
 		public static Camera[] allCameras { get { return Host.ActiveObjects().SelectMany(g => g.GetComponents<Camera>()).Where(c => c.enabled).ToArray(); } }
-		public static Camera main { get { return allCameras.FirstOrDefault(c => c.tag == "MainCamera"); } }
+		public static Camera main { get { return allCameras.FirstOrDefault(c => c.gameObject.tag == "MainCamera"); } }
 	}
 
 	public class Renderer : Component
