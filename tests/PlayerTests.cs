@@ -120,7 +120,7 @@ namespace BellaVan.Tests
 		}
 
 		[Fact]
-		public void GazeButtonClicksAfterItsHoverTimeAndOnlyOnce()
+		public void GazeButtonClicksAfterItsHoverTimeRestartsWhenLeftAndIsInertWhileDisabled()
 		{
 			new VRPlayer().LoadAndPlay(2, true);
 			RunUntil(() => Player() != null && Player().playbackControls3DController.VideoIsReady, what: "the video");
