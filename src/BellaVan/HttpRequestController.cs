@@ -22,13 +22,25 @@ namespace BellaVan
 		}
 
 		/// <summary>
-		/// Requests a service answer on a temporary object destroyed in both callbacks. An answer whose "success" is
-		/// not true gives its error code and message; a transport failure gives code 0 and the WWW error.
+		/// Runs HandleWWWRequest on a temporary object, which is destroyed before either callback runs.
 		/// </summary>
-		internal static void RequestJSON(string url, WWWForm post, Action<JSONNode, string> onSuccess, Action<int, string> onError) {
+		internal static void Request(string url, WWWForm post, Action<WWW> onSuccess, Action<WWW> onError) {
 			EmptyScript tempScript = new GameObject ().AddComponent<EmptyScript> ();
 			tempScript.StartCoroutine (new HttpRequestController ().HandleWWWRequest (url, post, delegate (WWW www) {
 				UnityEngine.Object.Destroy (tempScript.gameObject);
+				onSuccess (www);
+			}, delegate (WWW www) {
+				UnityEngine.Object.Destroy (tempScript.gameObject);
+				onError (www);
+			}));
+		}
+
+		/// <summary>
+		/// Requests a service answer. An answer whose "success" is not true gives its error code and message; a
+		/// transport failure gives code 0 and the WWW error.
+		/// </summary>
+		internal static void RequestJSON(string url, WWWForm post, Action<JSONNode, string> onSuccess, Action<int, string> onError) {
+			Request (url, post, delegate (WWW www) {
 				JSONNode json;
 				try {
 					json = JSON.Parse (www.text);
@@ -42,9 +54,8 @@ namespace BellaVan
 					onError (json ["error"] ["code"].AsInt, json ["error"] ["message"]);
 				}
 			}, delegate (WWW www) {
-				UnityEngine.Object.Destroy (tempScript.gameObject);
 				onError (0, www.error);
-			}));
+			});
 		}
 	}
 }

@@ -24,9 +24,7 @@ namespace BellaVan
 		/// videoUrl stays null when the document can't be had, can't be parsed or has no MP4; onDone runs either way.
 		/// </summary>
 		internal void Load(string url, Action onDone) {
-			EmptyScript tempScript = new GameObject ().AddComponent<EmptyScript> ();
-			tempScript.StartCoroutine (new HttpRequestController ().HandleWWWRequest (url, null, delegate (WWW www) {
-				UnityEngine.Object.Destroy (tempScript.gameObject);
+			HttpRequestController.Request (url, null, delegate (WWW www) {
 				try {
 					XmlDocument document = new XmlDocument ();
 					document.LoadXml (www.text);
@@ -44,9 +42,8 @@ namespace BellaVan
 				}
 				onDone ();
 			}, delegate (WWW www) {
-				UnityEngine.Object.Destroy (tempScript.gameObject);
 				onDone ();
-			}));
+			});
 		}
 
 		internal void RequestFirstQuartileTrack() {
@@ -70,12 +67,9 @@ namespace BellaVan
 				return;
 			}
 			foreach (string url in trackingUrls [trackingEvent]) {
-				EmptyScript tempScript = new GameObject ().AddComponent<EmptyScript> ();
-				tempScript.StartCoroutine (new HttpRequestController ().HandleWWWRequest (url, null, delegate (WWW www) {
-					UnityEngine.Object.Destroy (tempScript.gameObject);
+				HttpRequestController.Request (url, null, delegate (WWW www) {
 				}, delegate (WWW www) {
-					UnityEngine.Object.Destroy (tempScript.gameObject);
-				}));
+				});
 			}
 		}
 	}
