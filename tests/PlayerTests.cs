@@ -50,8 +50,7 @@ namespace BellaVan.Tests
 			PlayerPrefs.SetInt("BellaVanVRPlayerVolume", 4);
 			var player = new VRPlayer();
 			player.LoadAndPlay(2, false);
-			RunUntil(() => Player() != null && Player().playbackControls3DController.VideoIsReady, what: "the first frame");
-			BellaVanVRPlayerController p = Player();
+			BellaVanVRPlayerController p = ReadyPlayer();
 			p.btnPause.onClick.Invoke();
 			Host.RunFrame();
 			Assert.Equal(IMovieTextureEngineState.PAUSED, p.movieTexturePlayerCtrl.GetCurrentState());
@@ -123,8 +122,7 @@ namespace BellaVan.Tests
 		public void GazeButtonClicksAfterItsHoverTimeRestartsWhenLeftAndIsInertWhileDisabled()
 		{
 			new VRPlayer().LoadAndPlay(2, true);
-			RunUntil(() => Player() != null && Player().playbackControls3DController.VideoIsReady, what: "the video");
-			BellaVanVRPlayerController p = Player();
+			BellaVanVRPlayerController p = ReadyPlayer();
 			var volumeDown = Find(p.playbackControls3DController, "BtnVolumeDown").GetComponent<VRButton>();
 			int clicks = 0;
 			volumeDown.OnClicked += () => clicks++;
@@ -150,8 +148,7 @@ namespace BellaVan.Tests
 			bool unloaded = false;
 			player.OnUnloaded += () => unloaded = true;
 			player.LoadAndPlay(1, true);
-			RunUntil(() => Player() != null && Player().playbackControls3DController.VideoIsReady, what: "the video");
-			BellaVanVRPlayerController p = Player();
+			BellaVanVRPlayerController p = ReadyPlayer();
 			var reticle = p.bellavanVRCamRetical.GetComponent<SpriteRenderer>();
 			GameObject back = Find(p.playbackControls3DController, "BtnBack3D").gameObject;
 			Host.RunFor(0.3f);
@@ -174,8 +171,7 @@ namespace BellaVan.Tests
 			pad.AddComponent<GvrControllerInput>();
 			new VRPlayer().LoadAndPlay(2, true);
 			Host.SetHeadRotation(Quaternion.Euler(31, 0, 0));
-			RunUntil(() => Player() != null && Player().playbackControls3DController.VideoIsReady, what: "the video");
-			BellaVanVRPlayerController p = Player();
+			BellaVanVRPlayerController p = ReadyPlayer();
 			RunUntil(() => Find(p.playbackControls3DController, "BtnVrMenu").gameObject.activeInHierarchy, what: "the lower bar");
 			Assert.True(p.reticalWrapper.activeSelf);
 			GvrControllerInput.Orientation = Direction(p.reticalWrapper.transform.position, new Vector3(0, -1.2f, 2));
@@ -193,8 +189,7 @@ namespace BellaVan.Tests
 		{
 			Host.SetXRDevice("oculus");
 			new VRPlayer().LoadAndPlay(1, false);
-			RunUntil(() => Player() != null && Player().playbackControls3DController.VideoIsReady, what: "the video");
-			BellaVanVRPlayerController p = Player();
+			BellaVanVRPlayerController p = ReadyPlayer();
 			Assert.True(p.leftCam.gameObject.activeSelf && p.rightCam.gameObject.activeSelf);
 			Assert.False(p.bellavanVRCam.gameObject.activeSelf);
 			Assert.True(p.CardboardEnabled);

@@ -52,6 +52,13 @@ namespace BellaVan.Tests
 			return UnityEngine.Object.FindObjectsOfType(typeof(BellaVanVRPlayerController)).Cast<BellaVanVRPlayerController>().SingleOrDefault();
 		}
 
+		/// <summary>The player once its video's first frame is shown.</summary>
+		protected static BellaVanVRPlayerController ReadyPlayer()
+		{
+			RunUntil(() => Player() != null && Player().playbackControls3DController.VideoIsReady, what: "the first frame");
+			return Player();
+		}
+
 		/// <summary>Turns the cardboard view (the camera rig's wrapper) to look at a point.</summary>
 		protected static void LookAt(BellaVanVRPlayerController player, Vector3 point)
 		{
