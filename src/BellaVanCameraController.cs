@@ -134,8 +134,9 @@ public class BellaVanCameraController : MonoBehaviour
             float rectWidth = .5f;
             float rectHeight = 1;
             // Caps the pair at 4.1 by 2.3 inches; e.g. a 6-inch width gives each eye about 0.34.
-            if (xInInches > 4.1) rectWidth = 4.1f / xInInches/2;
-            if (yInInches > 2.3) rectHeight = 2.3f / yInInches;
+            // A dpi of 0 means the size is unknown, and nothing is capped.
+            if (dpi > 0 && xInInches > 4.1) rectWidth = 4.1f / xInInches/2;
+            if (dpi > 0 && yInInches > 2.3) rectHeight = 2.3f / yInInches;
                 
             leftCamera.rect = new Rect(.5f-rectWidth,0,rectWidth,rectHeight);
             rightCamera.rect = new Rect(.5f,0,rectWidth,rectHeight);

@@ -15,12 +15,12 @@ public class BellaVanPlaneMesh : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		if (transform.gameObject.GetComponent<MeshFilter>() == null) {
+		if (transform.gameObject.GetComponent<MeshFilter>().sharedMesh == null) {
 			#if UNITY_WSA && !UNITY_EDITOR
-			MeshFilter filter = transform.gameObject.AddComponent(typeof(MeshFilter)) as MeshFilter;
+			MeshFilter filter = transform.gameObject.GetComponent(typeof(MeshFilter)) as MeshFilter;
 			filter.mesh = displayType == AdUnitType.Vertical ? CreateMesh(2, 3) : CreateMesh(3, 1.5f);
 			#else
-			MeshFilter filter = transform.gameObject.AddComponent(typeof(MeshFilter)) as MeshFilter;
+			MeshFilter filter = transform.gameObject.GetComponent(typeof(MeshFilter)) as MeshFilter;
 			filter.mesh = displayType == AdUnitType.Vertical ? CreateMesh(2, 3) : CreateMesh(3, 1.5f);
 			#endif
 				

@@ -389,11 +389,12 @@ public class BellaVanVRPlayerController : MonoBehaviour
     private void SetupEnvironmentByUnityVersion()
     {
         // stereoTargetEye is looked up by reflection so this still works when the property is
-        // absent; the left camera then renders to both eyes and the right camera to neither.
+        // absent; where it exists, the left camera renders to the left eye and the right camera to
+        // the right eye.
         if(leftCam.GetType().GetProperty("stereoTargetEye") != null)
         {
-            leftCam.GetType().GetProperty("stereoTargetEye").SetValue(leftCam, 3 /* Both Eye */, null);
-            rightCam.GetType().GetProperty("stereoTargetEye").SetValue(rightCam, 0 /* None */, null);
+            leftCam.GetType().GetProperty("stereoTargetEye").SetValue(leftCam, 1 /* Left Eye */, null);
+            rightCam.GetType().GetProperty("stereoTargetEye").SetValue(rightCam, 2 /* Right Eye */, null);
         }
     }
 
@@ -747,6 +748,8 @@ public class BellaVanVRPlayerController : MonoBehaviour
         switch (renderingType)
         {
             case RenderingType.Video360Mono:
+            case RenderingType.Video360Stereo:
+            case RenderingType.Video180Mono:
                 leftWorld.SetActive(true);
                 rightWorld.SetActive(true);
                 plane2DBackground.SetActive(false);
@@ -783,6 +786,8 @@ public class BellaVanVRPlayerController : MonoBehaviour
         switch (renderingType)
         {
             case RenderingType.Video360Mono:
+            case RenderingType.Video360Stereo:
+            case RenderingType.Video180Mono:
                 leftWorldRenderer.material.SetFloat("_clipped", 0f);
                 leftWorldRenderer.material.SetFloat("_clipUVMinX", 0f);
                 leftWorldRenderer.material.SetFloat("_clipUVMaxX", 1f);

@@ -14,5 +14,6 @@ public class ImageLoader {
 
 		if(callback != null)
 			callback (www.texture);
+		www.Dispose ();
 	}
 }

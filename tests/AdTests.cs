@@ -93,6 +93,27 @@ namespace BellaVan.Tests
 			Assert.Empty(LocalNotification.Sent);
 		}
 
+		[Fact]
+		public void LoadingAgainDropsTheEarlierAnswersAndVideo()
+		{
+			TextWriter stderr = Console.Error;
+			var errors = new StringWriter();
+			Console.SetError(errors);
+			var ad = new VRAd(100);
+			try {
+				ad.LoadAd();
+				ad.LoadAd();
+				RunUntil(() => ad.IsReady(), what: "Ready");
+			} finally {
+				Console.SetError(stderr);
+			}
+			Assert.Equal("", errors.ToString());
+			ad.LoadAd();
+			ad.Show(false);
+			Host.RunFrame();
+			Assert.Equal("", Player().movieTexturePlayerCtrl.emtEngine.mediaPlayerCtrl.m_strFileName);
+		}
+
 		[Theory]
 		[InlineData(999)]
 		[InlineData(105)]

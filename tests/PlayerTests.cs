@@ -25,6 +25,11 @@ namespace BellaVan.Tests
 			Host.RunFrame();
 			Assert.Null(Player());
 			Assert.True(gameCamera.activeSelf && gameCanvas.activeSelf);
+
+			player.LoadAndPlay(1, false);
+			player.Unload();
+			Host.RunFor(1);
+			Assert.Null(Player());
 		}
 
 		[Fact]
@@ -87,7 +92,9 @@ namespace BellaVan.Tests
 			Assert.Equal(new Rect(0, 0, 1, 1), p.bellavanVRLeftCam.rect);
 			Assert.False(p.bellavanVRRightCam.gameObject.activeSelf);
 
+			Host.SetScreen(1280, 720, 0);
 			p.btnCardboard.onClick.Invoke();
+			Assert.Equal(new Rect(0, 0, 0.5f, 1), p.bellavanVRLeftCam.rect);
 			OpenVrMenu(p);
 			Transform volumeUp = Find(p.playbackControls3DController, "BtnVolumeUp");
 			LookAt(p, volumeUp.position);
@@ -203,6 +210,16 @@ namespace BellaVan.Tests
 			p.btnRadar.onClick.Invoke();
 			Assert.InRange(AngleHelpers.AngleDiffAbs(UnityEngine.XR.InputTracking.GetLocalRotation(UnityEngine.XR.XRNode.CenterEye).eulerAngles.y, 0), 0f, 0.5f);
 			Assert.InRange(AngleHelpers.AngleDiffAbs(p.playbackControls3DController.transform.rotation.eulerAngles.y, 0), 0f, 0.5f);
+		}
+
+		[Fact]
+		public void StereoSphereVideoShowsItsFrameOnTheSpheres()
+		{
+			new VRPlayer().LoadAndPlay(6, true);
+			BellaVanVRPlayerController p = ReadyPlayer();
+			Assert.True(p.leftWorld.activeSelf && p.rightWorld.activeSelf);
+			Assert.False(p.plane2D.activeSelf);
+			Assert.Equal(1f, p.leftWorld.GetComponent<Renderer>().material.GetFloat("_clipUVMaxX"));
 		}
 
 		[Fact]

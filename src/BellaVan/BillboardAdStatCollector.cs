@@ -171,9 +171,10 @@ namespace BellaVan{
 				string key = adSpaceId+","+billboardAdId;
 				if(StatsData.stats.ContainsKey (key)){
 					if(StatsData.stats[key].data.ContainsKey(SessionID)){
-						// Dividing by the summed time yields NaN when both the stored time and the
-						// new time are zero.
-						StatsData.stats [key].data [SessionID].average_area = (StatsData.stats [key].data [SessionID].average_area * StatsData.stats [key].data [SessionID].total_time_shown + areaInPercentage * timeShownInMilliseconds) / (StatsData.stats [key].data [SessionID].total_time_shown + timeShownInMilliseconds);
+						// With no time shown yet, the average stays as it is.
+						if (StatsData.stats [key].data [SessionID].total_time_shown + timeShownInMilliseconds > 0) {
+							StatsData.stats [key].data [SessionID].average_area = (StatsData.stats [key].data [SessionID].average_area * StatsData.stats [key].data [SessionID].total_time_shown + areaInPercentage * timeShownInMilliseconds) / (StatsData.stats [key].data [SessionID].total_time_shown + timeShownInMilliseconds);
+						}
 						StatsData.stats [key].data [SessionID].total_time_shown += timeShownInMilliseconds;
 					} else {
 						StatsData.stats [key].data.Add (SessionID, new BillboardAdStat (areaInPercentage, timeShownInMilliseconds, TimeUtils.GetCurrentUnixTimestamp()));
@@ -448,7 +449,9 @@ namespace BellaVan{
 					if (stats.ContainsKey(kvp.Key)) {
 						foreach (KeyValuePair<string, BillboardAdStat> kvp2 in kvp.Value.data) {
 							if (stats[kvp.Key].data.ContainsKey(kvp2.Key)){
-								stats [kvp.Key].data [kvp2.Key].average_area = (stats [kvp.Key].data [kvp2.Key].average_area * stats [kvp.Key].data [kvp2.Key].total_time_shown + kvp2.Value.average_area * kvp2.Value.total_time_shown) / (stats [kvp.Key].data [kvp2.Key].total_time_shown + kvp2.Value.total_time_shown);
+								if (stats [kvp.Key].data [kvp2.Key].total_time_shown + kvp2.Value.total_time_shown > 0) {
+									stats [kvp.Key].data [kvp2.Key].average_area = (stats [kvp.Key].data [kvp2.Key].average_area * stats [kvp.Key].data [kvp2.Key].total_time_shown + kvp2.Value.average_area * kvp2.Value.total_time_shown) / (stats [kvp.Key].data [kvp2.Key].total_time_shown + kvp2.Value.total_time_shown);
+								}
 								stats [kvp.Key].data [kvp2.Key].total_time_shown += kvp2.Value.total_time_shown;
 								stats [kvp.Key].data [kvp2.Key].first_shown_timestamp = Math.Min (stats [kvp.Key].data [kvp2.Key].first_shown_timestamp, kvp2.Value.first_shown_timestamp);
 							} else {

@@ -56,6 +56,9 @@ namespace BellaVan
 			}
 
 			ChangeAdStatus(AdState.Loading);
+			trackImpressionStr = "";
+			trackImpressionSourceStr = "";
+			videoURLToPlay = null;
 
 			//-- AD NETWORK
 			bellavanAdNetworkInternal = new VRAdInternal();
@@ -164,6 +167,14 @@ namespace BellaVan
 
 			// restoreStates runs before the player reference is cleared and the prefab destroyed.
 			restoreStates();
+
+			// Answers still pending for this ad must not reach a later load.
+			if (bellavanAdNetworkInternal != null) {
+				bellavanAdNetworkInternal.OnLoaded -= OnBellavanAdNetworkInternalOnAdLoaded;
+				bellavanAdNetworkInternal.OnError -= OnBellavanAdNetworkInternalOnError;
+				bellavanVRPlayerInternal.OnLoaded -= OnBellaVanVRPlayerLoaded;
+				bellavanVRPlayerInternal.OnError -= OnBellaVanVRPlayerError;
+			}
 
 			if (bellavanVRPlayerController != null) {
 				bellavanVRPlayerController.ReleaseCameraTexture ();
@@ -325,12 +336,15 @@ namespace BellaVan
 		private void DownloadAdVideo(string videoUrl) {
 			// A temporary object hosts the download coroutine, because this class is not a
 			// MonoBehaviour; it is destroyed once the callback runs.
+			BellaVanVRPlayerController playerController = bellavanVRPlayerController;
 			EmptyScript emptyGameObject = new GameObject ().AddComponent <EmptyScript> ();
 			emptyGameObject.StartCoroutine(AdDownloader.StartDownload (videoUrl, delegate(string error, string fileUrl, string filePath) {
 				Logger.DebugLog(DOWNLOAD_AD_VIDEO_LOG_TAG, "AdDownloader Returned");
 				// Any non-empty error marks the ad failed; on success the state becomes Ready only
 				// after the file is on disk.
-				if (!string.IsNullOrEmpty(error)) {
+				if (!ReferenceEquals(playerController, bellavanVRPlayerController)) {
+					// Unload or a later LoadAd has left this download behind; it changes nothing.
+				} else if (!string.IsNullOrEmpty(error)) {
 					Logger.DebugLog(DOWNLOAD_AD_VIDEO_LOG_TAG, "AdDownloader Failed");
 					ChangeAdStatus(AdState.Failed);
 				} else {

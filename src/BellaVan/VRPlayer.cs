@@ -168,6 +168,12 @@ namespace BellaVan
 			// States are restored before the controller and prefab are released.
 			restoreStates();
 
+			// A content load still pending must not bring the player back.
+			if (bellavanVRPlayerInternal != null) {
+				bellavanVRPlayerInternal.OnLoaded -= OnBellaVanVRPlayerLoaded;
+				bellavanVRPlayerInternal.OnError -= OnBellaVanVRPlayerError;
+			}
+
 			if (bellavanVRPlayerController != null)
 			{
 				bellavanVRPlayerController.ReleaseCameraTexture();

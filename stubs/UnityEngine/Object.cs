@@ -78,6 +78,9 @@ namespace UnityEngine
 
 		public Component AddComponent(Type type)
 		{
+			foreach (RequireComponent required in type.GetCustomAttributes(typeof(RequireComponent), true)) {
+				if (GetComponent(required.requiredComponent) == null) AddComponent(required.requiredComponent);
+			}
 			var component = (Component)Activator.CreateInstance(type, true);
 			component.gameObject = this;
 			components.Add(component);

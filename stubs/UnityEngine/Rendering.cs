@@ -67,7 +67,8 @@ namespace UnityEngine
 
 	public class MeshFilter : Component
 	{
-		public Mesh mesh { get; set; }
+		public Mesh sharedMesh { get; set; }
+		public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
 	}
 
 	public class Mesh : Object

@@ -126,7 +126,8 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public class RequireComponent : Attribute
 	{
-		public RequireComponent(Type requiredComponent) { }
+		internal readonly Type requiredComponent;
+		public RequireComponent(Type requiredComponent) { this.requiredComponent = requiredComponent; }
 	}
 }
 
