@@ -93,15 +93,15 @@ internal class AdDownloader
 
 	private static void CreateCacheDirectory()
 	{
-		string imgDirPath = GetCachePath ();
-		Directory.CreateDirectory (imgDirPath);
+		string cacheDirPath = GetCachePath ();
+		Directory.CreateDirectory (cacheDirPath);
 	}
 
 	private static string GetCacheFullFilePath(string fileUrl)
 	{
 		string filename = GetFileNameHash (fileUrl);
-		string imgDirPath = GetCachePath ();
-		string fileFullPath = imgDirPath + filename + Path.GetExtension(fileUrl);
+		string cacheDirPath = GetCachePath ();
+		string fileFullPath = cacheDirPath + filename + Path.GetExtension(fileUrl);
 
 		return fileFullPath;
 	}

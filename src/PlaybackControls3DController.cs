@@ -35,8 +35,8 @@ public class PlaybackControls3DController : MonoBehaviour {
 
   public GameObject activeButtonsGroup;
 
-  private bool isSeekBarStarring = false;
-  private float seekBarStarringXPos = 0, seekBarStarringStartTime = 0;
+  private bool isSeekBarStaring = false;
+  private float seekBarStaringXPos = 0, seekBarStaringStartTime = 0;
   private float seekBarWidth = 0;
   bool seekClicked = false;
 
@@ -207,18 +207,18 @@ public class PlaybackControls3DController : MonoBehaviour {
       if (seekBarCollider.Raycast(ray, out hit, 10000)) {
         if (!seekClicked) {
           Vector3 controlSpaceHitPoint = transform.InverseTransformPoint(hit.point);
-          if (isSeekBarStarring) {
+          if (isSeekBarStaring) {
             // Moving the gaze by more than a twentieth of the bar width restarts the dwell timer
             // and empties the reticle, so a seek only fires at a point held steady.
-            if (Mathf.Abs(controlSpaceHitPoint.x - seekBarStarringXPos) > seekBarWidth / 20.0f) {
-              seekBarStarringStartTime = Time.time;
-              seekBarStarringXPos = controlSpaceHitPoint.x;
+            if (Mathf.Abs(controlSpaceHitPoint.x - seekBarStaringXPos) > seekBarWidth / 20.0f) {
+              seekBarStaringStartTime = Time.time;
+              seekBarStaringXPos = controlSpaceHitPoint.x;
               reticleCircularProgress.GetComponent<Renderer>().material.SetFloat("_Cutoff", 0);
               reticleCircularProgressOculus.GetComponent<Renderer>().material.SetFloat("_Cutoff", 0);
             }
             // The dwell time in seconds drives the reticle fill. After 1 s the seek fires once,
             // and seekClicked blocks repeats until the gaze leaves the bar.
-            float time = Time.time - seekBarStarringStartTime;
+            float time = Time.time - seekBarStaringStartTime;
             reticleCircularProgress.GetComponent<Renderer>().material.SetFloat("_Cutoff", time);
             reticleCircularProgressOculus.GetComponent<Renderer>().material.SetFloat("_Cutoff", time);
             if (time >= 1.0f) {
@@ -228,9 +228,9 @@ public class PlaybackControls3DController : MonoBehaviour {
               seekClicked = true;
             }
           } else {
-            seekBarStarringStartTime = Time.time;
-            seekBarStarringXPos = controlSpaceHitPoint.x;
-            isSeekBarStarring = true;
+            seekBarStaringStartTime = Time.time;
+            seekBarStaringXPos = controlSpaceHitPoint.x;
+            isSeekBarStaring = true;
             reticleCircularProgress.GetComponent<Renderer>().material.SetFloat("_Cutoff", 0);
             reticleCircularProgressOculus.GetComponent<Renderer>().material.SetFloat("_Cutoff", 0);
           }
@@ -238,7 +238,7 @@ public class PlaybackControls3DController : MonoBehaviour {
       } else {
         // Leaving the bar clears both flags, so the next gaze starts a fresh dwell.
         seekClicked = false;
-        isSeekBarStarring = false;
+        isSeekBarStaring = false;
         reticleCircularProgress.GetComponent<Renderer>().material.SetFloat("_Cutoff", 0);
         reticleCircularProgressOculus.GetComponent<Renderer>().material.SetFloat("_Cutoff", 0);
       }

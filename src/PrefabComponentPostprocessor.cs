@@ -24,8 +24,8 @@ public class PrefabComponentPostprocessor
             PBXProject proj = new PBXProject();
             proj.ReadFromString(File.ReadAllText(projPath));
 
-            string target1 = proj.TargetGuidByName("Unity-iPhone");
-            proj.AddFrameworkToProject(target1, "AdSupport.framework", false);
+            string targetGuid = proj.TargetGuidByName("Unity-iPhone");
+            proj.AddFrameworkToProject(targetGuid, "AdSupport.framework", false);
 
             File.WriteAllText(projPath, proj.WriteToString());
         }

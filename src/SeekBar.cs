@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class SeekBar : MonoBehaviour {
 
-    public delegate void SeekAction(float percet);
+    public delegate void SeekAction(float percent);
     public event SeekAction OnSeeked;
 
     public delegate void DragAction(float percent);

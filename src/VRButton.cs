@@ -60,7 +60,7 @@ public class VRButton : MonoBehaviour {
     }
 
     private State               currentState        = State.IDLE;
-    private Collider            sphereCollider;             // the collider of the button, used to raycast if we are looking at it
+    private Collider            buttonCollider;             // the collider of the button, used to raycast if we are looking at it
     private Renderer            progressRenderer;           // the progress bar renderer, used to set the color/fill of it 
     private float               startTime;                  // the time we started hovering at the button
 
@@ -74,7 +74,7 @@ public class VRButton : MonoBehaviour {
 
     private void Start () 
     {
-        sphereCollider      = GetComponent<Collider>();
+        buttonCollider      = GetComponent<Collider>();
         progressRenderer    = progress.GetComponent<Renderer>();
 
     }
@@ -103,7 +103,7 @@ public class VRButton : MonoBehaviour {
         Ray ray = new Ray(Camera.main.transform.position, Camera.main.transform.forward);
         RaycastHit hit;
 
-        if (sphereCollider.Raycast(ray, out hit, 10000))
+        if (buttonCollider.Raycast(ray, out hit, 10000))
         {
             // Once clicked, the button stays inert until the ray leaves it and ResetState returns
             // it to IDLE, so a long stare fires only once.

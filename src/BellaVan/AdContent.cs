@@ -22,8 +22,8 @@ namespace BellaVan
 		/// </summary>
 		public AdContent (string str)
 		{
-			JSONNode newNone = JSON.Parse (str);
-			switch ((string)newNone ["type"]) {
+			JSONNode jNode = JSON.Parse (str);
+			switch ((string)jNode ["type"]) {
 			case "direct":
 				this.type = AdImpressionType.Direct;
 				break;
@@ -37,22 +37,22 @@ namespace BellaVan
 				this.type = AdImpressionType.Unsupported;
 				break;
 			}
-			this.adType = newNone ["ad_type"];
-			this.media = new AdMedia(newNone["media"]);
-			this.backupAdId = newNone ["backupAdId"].AsInt;
-			this.skippable = newNone ["skippable"].AsBool;
-			this.backupAdSkippable = newNone ["backupAdSkippable"].AsBool;
-			this.skipTime = newNone ["skipTime"].AsInt;
-			this.backupAdSkipTime = newNone ["backupAdSkipTime"].AsInt;
+			this.adType = jNode ["ad_type"];
+			this.media = new AdMedia(jNode["media"]);
+			this.backupAdId = jNode ["backupAdId"].AsInt;
+			this.skippable = jNode ["skippable"].AsBool;
+			this.backupAdSkippable = jNode ["backupAdSkippable"].AsBool;
+			this.skipTime = jNode ["skipTime"].AsInt;
+			this.backupAdSkipTime = jNode ["backupAdSkipTime"].AsInt;
 			// The end cards stay null when their keys are absent, so readers must check before
 			// use.
-			if (newNone ["endCard"] != null) {
-				this.endCard = new AdEndCard (newNone ["endCard"]);
+			if (jNode ["endCard"] != null) {
+				this.endCard = new AdEndCard (jNode ["endCard"]);
 			} else {
 				this.endCard = null;
 			}
-			if (newNone ["backupAdEndCard"] != null) {
-				this.backupAdEndCard = new AdEndCard (newNone ["backupAdEndCard"]);
+			if (jNode ["backupAdEndCard"] != null) {
+				this.backupAdEndCard = new AdEndCard (jNode ["backupAdEndCard"]);
 			} else {
 				this.backupAdEndCard = null;
 			}
