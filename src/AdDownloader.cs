@@ -101,9 +101,7 @@ internal class AdDownloader
 	{
 		string filename = GetFileNameHash (fileUrl);
 		string cacheDirPath = GetCachePath ();
-		string fileFullPath = cacheDirPath + filename + Path.GetExtension(fileUrl);
-
-		return fileFullPath;
+		return cacheDirPath + filename + Path.GetExtension(fileUrl);
 	}
 
 	private static bool IsFileUrlCached(string fileUrl)

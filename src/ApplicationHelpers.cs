@@ -8,12 +8,10 @@ class ApplicationHelpers
 		// Tries identifier first, then bundleIdentifier, and returns an empty string when neither
 		// exists.
 		if(typeof(Application).GetProperty("identifier") != null) {
-			string bundleId = typeof(Application).GetProperty("identifier").GetValue(null, null) as string;
-			return bundleId;
+			return typeof(Application).GetProperty("identifier").GetValue(null, null) as string;
 		}
 		else if(typeof(Application).GetProperty("bundleIdentifier") != null) {
-			string bundleId = typeof(Application).GetProperty("bundleIdentifier").GetValue(null, null) as string;
-			return bundleId;
+			return typeof(Application).GetProperty("bundleIdentifier").GetValue(null, null) as string;
 		}
 		return "";
 	}

@@ -1039,8 +1039,7 @@ public class BellaVanVRPlayerController : MonoBehaviour
 
 
         if (VRUtils.isDaydream() && GvrControllerManager.IsGvrControllerExisted()) {
-            Quaternion tempRotation = GvrControllerManager.Orientation;
-            reticalWrapper.transform.localRotation = tempRotation;
+            reticalWrapper.transform.localRotation = GvrControllerManager.Orientation;
             GvrControllerManager.rayTransform = reticalWrapper.transform;
         }
 

@@ -24,8 +24,7 @@ public class GvrControllerManager
 			if (gvrControllerScript.GetType().GetProperty ("Orientation") != null) {
 				// GetValue gets a null target, so the property must be static on the script's
 				// type; the cast throws on any other value type.
-				object result = gvrControllerScript.GetType().GetProperty ("Orientation").GetValue (null, null);
-				return (Quaternion)result;
+				return (Quaternion)gvrControllerScript.GetType().GetProperty ("Orientation").GetValue (null, null);
 			}
 		    
 			return Quaternion.identity;

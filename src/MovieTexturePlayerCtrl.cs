@@ -50,7 +50,7 @@ public class MovieTexturePlayerCtrl : MonoBehaviour {
         // so 7 becomes 0.7. Each set, including the restore in Awake and a VolumeUp at 10, writes
         // and saves the clamped value.
         set { _Volume = Mathf.Clamp (value, 0, 10); 
-            movieTextureEngine.SetVolume ((float)_Volume / 10f);
+            movieTextureEngine.SetVolume (_Volume / 10f);
             PlayerPrefs.SetInt (VOLUME_PREFS_KEY, _Volume);
             PlayerPrefs.Save ();
         }
@@ -80,7 +80,7 @@ public class MovieTexturePlayerCtrl : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
         // Note: Initialize Volume to default value
-        movieTextureEngine.SetVolume ((float)Volume / 10f);
+        movieTextureEngine.SetVolume (Volume / 10f);
     }
 
 	// Update is called once per frame
@@ -217,7 +217,7 @@ public class MovieTexturePlayerCtrl : MonoBehaviour {
     {
         // The current volume is sent to the engine again for each video whose first frame is
         // ready, before listeners are told.
-        movieTextureEngine.SetVolume ((float)Volume / 10f);
+        movieTextureEngine.SetVolume (Volume / 10f);
         if (OnVideoFirstFrameReady != null)
         {
             OnVideoFirstFrameReady ();

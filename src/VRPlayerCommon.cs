@@ -78,8 +78,8 @@ public class VRPlayerCommon {
         for (int i = 0; i < savedCameraState.Count; i++) {
             GameObjectState gameObjectState = savedCameraState [i] as GameObjectState;
             // Skips objects destroyed since saving; Unity's null check catches them.
-            if (gameObjectState.gameObject != null && gameObjectState.gameObject.gameObject != null) {
-                gameObjectState.gameObject.gameObject.SetActive (gameObjectState.active);
+            if (gameObjectState.gameObject != null) {
+                gameObjectState.gameObject.SetActive (gameObjectState.active);
             }
         }
         // Cleared so the next save starts from an empty list.
@@ -98,8 +98,8 @@ public class VRPlayerCommon {
     void restoreCanvasesState() {
         for (int i = 0; i < savedCanvasState.Count; i++) {
             GameObjectState gameObjectState = savedCanvasState [i] as GameObjectState;
-            if (gameObjectState.gameObject != null && gameObjectState.gameObject.gameObject != null) {
-                gameObjectState.gameObject.gameObject.SetActive (gameObjectState.active);
+            if (gameObjectState.gameObject != null) {
+                gameObjectState.gameObject.SetActive (gameObjectState.active);
             }
         }
         savedCanvasState.Clear ();
@@ -116,8 +116,8 @@ public class VRPlayerCommon {
     void restoreBellaVanVRPlayersState() {
         for (int i = 0; i < savedBellaVanVRPlayerControllerState.Count; i++) {
             GameObjectState gameObjectState = savedBellaVanVRPlayerControllerState [i] as GameObjectState;
-            if (gameObjectState.gameObject != null && gameObjectState.gameObject.gameObject != null) {
-                gameObjectState.gameObject.gameObject.SetActive (gameObjectState.active);
+            if (gameObjectState.gameObject != null) {
+                gameObjectState.gameObject.SetActive (gameObjectState.active);
             }
         }
         savedBellaVanVRPlayerControllerState.Clear ();

@@ -7,8 +7,7 @@ class VRUtils {
 	/// </summary>
 	public static string loadedDeviceName() {
 		if (typeof(UnityEngine.XR.XRSettings).GetProperty ("loadedDeviceName") != null) {
-			string val = typeof(UnityEngine.XR.XRSettings).GetProperty ("loadedDeviceName").GetValue (null, null) as string;
-			return val;
+			return typeof(UnityEngine.XR.XRSettings).GetProperty ("loadedDeviceName").GetValue (null, null) as string;
 		} else {
 			return "";
 		}

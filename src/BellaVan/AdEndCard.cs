@@ -14,8 +14,8 @@ namespace BellaVan
 
 		public AdEndCard (JSONNode jNode)
 		{
-			img = (string)jNode ["img"];
-			notificationText = (string)jNode ["notificationText"];
+			img = jNode ["img"];
+			notificationText = jNode ["notificationText"];
 			cta = new AdEndCardCTA (jNode ["cta"]);
 		}
 	}

@@ -12,8 +12,8 @@ namespace BellaVan
 
 		public AdEndCardCTA (JSONNode jNode)
 		{
-			text = (string)jNode ["text"];
-			action = (string)jNode ["action"];
+			text = jNode ["text"];
+			action = jNode ["action"];
 		}
 	}
 }

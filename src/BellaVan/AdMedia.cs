@@ -13,9 +13,9 @@ namespace BellaVan
 
 		public AdMedia (JSONNode jNode)
 		{
-			url = (string)jNode ["url"];
+			url = jNode ["url"];
 			contentId = jNode ["contentId"].AsInt;
-			source = (string)jNode ["source"];
+			source = jNode ["source"];
 		}
 	}
 }

@@ -137,12 +137,10 @@ namespace BellaVan{
 
 			var httpRequestController = new HttpRequestController ();
 
-			EmptyScript tempScript = null;
-			tempScript = new GameObject().AddComponent<EmptyScript>();
+			EmptyScript tempScript = new GameObject().AddComponent<EmptyScript>();
 			tempScript.StartCoroutine(httpRequestController.HandleWWWRequest(url, null, delegate (WWW www) {
 				Logger.DebugLog(LOG_TAG, "Configuration: Response.text " + www.text);
 				try{
-					JSONNode json = JSON.Parse(www.text);
 					BillboardAdConfigurationContent configurationContent = new BillboardAdConfigurationContent (www.text);
 					if(configurationContent.success){
 						SaveAdOnScreenThreshold (configurationContent.adOnScreenThreshold);
@@ -266,8 +264,7 @@ namespace BellaVan{
 				WWWForm post = new WWWForm();
 				post.AddField ("stats", SendingStatsData.ToJSON(SessionID));
 				Logger.DebugLog(LOG_TAG, SendingStatsData.ToJSON(SessionID));
-				EmptyScript tempScript = null;
-				tempScript = new GameObject().AddComponent<EmptyScript>();
+				EmptyScript tempScript = new GameObject().AddComponent<EmptyScript>();
 				tempScript.StartCoroutine(httpRequestController.HandleWWWRequest(url, post, delegate (WWW www) {
 					Logger.DebugLog(LOG_TAG, "Response.text " + www.text);
 					try{
@@ -329,8 +326,7 @@ namespace BellaVan{
 			post.AddField ("ad_space_id", adSpaceId);
 			post.AddField ("billboard_ad_id", billboardAdId);
 			post.AddField ("session_id", SessionID);
-			EmptyScript tempScript = null;
-			tempScript = new GameObject().AddComponent<EmptyScript>();
+			EmptyScript tempScript = new GameObject().AddComponent<EmptyScript>();
 			tempScript.StartCoroutine(httpRequestController.HandleWWWRequest(url, post, delegate (WWW www) {
 				Logger.DebugLog(LOG_TAG, "Response.text " + www.text);
 				UnityEngine.Object.Destroy(tempScript.gameObject);
@@ -372,7 +368,7 @@ namespace BellaVan{
 			public BillboardAdConfigurationContent(String str){
 				JSONNode json = JSON.Parse(str);
 				success = json ["success"].AsBool;
-				adOnScreenThreshold = (float)json ["ad_on_screen_threshold"].AsFloat;
+				adOnScreenThreshold = json ["ad_on_screen_threshold"].AsFloat;
 			}
 		}
 
