@@ -194,7 +194,7 @@ namespace BellaVan{
 				if(File.Exists(SAVED_STAT_FILE_PATH)){
 					try{
 						StatsData = new BillboardAdStats (StringCipher.Decrypt (File.ReadAllText (SAVED_STAT_FILE_PATH), GetStatsPassPhrase()));
-						if (StatsData.version != 2) {
+						if (StatsData.version != SDK.STAT_VERSION) {
 							Logger.DebugLog (LOG_TAG, "Clearing StatsData");
 							StatsData.Clear ();
 						} else {
@@ -377,7 +377,7 @@ namespace BellaVan{
 			internal Dictionary<string, BillboardAdStatCollection> stats{ get; set; }
 
 			internal BillboardAdStats(){
-				version = 2;
+				version = SDK.STAT_VERSION;
 				stats = new Dictionary<string, BillboardAdStatCollection>();
 			}
 
@@ -386,11 +386,11 @@ namespace BellaVan{
 			/// which the caller then checks.
 			/// </summary>
 			internal BillboardAdStats(String str){
-				version = 2;
+				version = SDK.STAT_VERSION;
 				stats = new Dictionary<string, BillboardAdStatCollection>();
 				JSONNode json = JSON.Parse(str);
 				version = json ["version"].AsInt;
-				if (version != 2) {
+				if (version != SDK.STAT_VERSION) {
 					return;
 				}
 				JSONClass statsJson = json ["stats"].AsObject;
@@ -428,7 +428,7 @@ namespace BellaVan{
 			}
 
 			internal void Clear(){
-				version = 2;
+				version = SDK.STAT_VERSION;
 				stats = new Dictionary<string, BillboardAdStatCollection>();
 			}
 
